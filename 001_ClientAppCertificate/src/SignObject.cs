@@ -29,5 +29,11 @@ namespace ClientAppCertificate
         public string No { get; set; }
         public string Symbol { get; set; }
         public string SignDate { get; set; }
+        public int CountFileFlashed { get; set; }
+        public int ImageSubPercentSignWidth { get; set; }
+        public int ImageSubPercentSignHeight { get; set; }
+        public string FileSignedLDPath { get; set; }
+        public string FileSignedLDEncode { get; set; }
+        public string listPagePointFounds { get; set; }
     }
 }

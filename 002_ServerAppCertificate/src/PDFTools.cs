@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Color = System.Drawing.Color;
+using ClientAppCertificate;
 
 namespace ServerAppCertificate
 {

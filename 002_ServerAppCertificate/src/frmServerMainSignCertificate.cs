@@ -20,6 +20,7 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Globalization;
+using ClientAppCertificate;
 
 namespace ServerAppCertificate
 {
