@@ -452,6 +452,10 @@ namespace ServerAppCertificate
         /// </summary>
         private async void StartServer()
         {
+            if (_server != null)
+            {
+                return;
+            }
             _server = await Task.Run(() => WebApp.Start<Startup>(baseAddress));
             isCallFromBrowser = false;
             Action<string> DelegateTeste_ModifyText = new Action<string>(THREAD_MOD);
