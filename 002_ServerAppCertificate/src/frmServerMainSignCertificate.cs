@@ -325,7 +325,7 @@ namespace ServerAppCertificate
 
             if (b - 128 == 126)
             {
-                dataLength = BitConverter.ToInt16(new byte[] { buffer[3], buffer[2] }, 0);
+                dataLength = BitConverter.ToUInt16(new byte[] { buffer[3], buffer[2] }, 0);
                 keyIndex = 4;
                 totalLength = dataLength + 8;
             }
@@ -378,10 +378,10 @@ namespace ServerAppCertificate
             else
             {
                 frame[1] = (byte)127;
-                frame[2] = (byte)((length >> 24) & 255);
-                frame[3] = (byte)((length >> 16) & 255);
-                frame[4] = (byte)((length >> 8) & 255);
-                frame[5] = (byte)(length & 255);
+                frame[2] = 0;
+                frame[3] = 0;
+                frame[4] = 0;
+                frame[5] = 0;
                 frame[6] = (byte)((length >> 24) & 255);
                 frame[7] = (byte)((length >> 16) & 255);
                 frame[8] = (byte)((length >> 8) & 255);
