@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using ClientAppCertificate;
@@ -64,6 +65,29 @@ namespace Security.Tests
             PressF10();
 
             Assert.Equal("Received!$", server.Send("hello"));
+        }
+
+        [Fact]
+        public void ClosingMinimizesToTheTrayAndRestoreOrDoubleClickBringsItBack()
+        {
+            BindingFlags field = BindingFlags.Instance | BindingFlags.NonPublic;
+            ContextMenuStrip trayMenu = (ContextMenuStrip)server.Form.GetType().GetField("contextMenuStripServerCertificate", field).GetValue(server.Form);
+            NotifyIcon trayIcon = (NotifyIcon)server.Form.GetType().GetField("notifyIconServerCertificate", field).GetValue(server.Form);
+
+            OnUi(() => server.Form.Close());
+            ServerFixture.WaitFor(() => server.Form.WindowState == FormWindowState.Minimized);
+            Assert.False(server.Form.IsDisposed);
+
+            OnUi(() => trayMenu.Items[0].PerformClick());
+            ServerFixture.WaitFor(() => server.Form.WindowState == FormWindowState.Normal && server.Form.ShowInTaskbar);
+            Thread.Sleep(1000);
+            Assert.Equal(FormWindowState.Normal, server.Form.WindowState);
+
+            OnUi(() => server.Form.Close());
+            ServerFixture.WaitFor(() => server.Form.WindowState == FormWindowState.Minimized);
+            OnUi(() => typeof(NotifyIcon).GetMethod("OnDoubleClick", field).Invoke(trayIcon, new object[] { EventArgs.Empty }));
+            ServerFixture.WaitFor(() => server.Form.WindowState == FormWindowState.Normal);
+            Assert.Equal(ServerFixture.Waiting, server.Status);
         }
 
         [Fact]

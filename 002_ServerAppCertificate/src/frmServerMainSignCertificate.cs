@@ -153,6 +153,11 @@ namespace ServerAppCertificate
 
         private void frmServerMain_Load(object sender, EventArgs e)
         {
+            // The start-up runs once: Mono raises Load again when ShowInTaskbar recreates the window.
+            if (isStop.HasValue)
+            {
+                return;
+            }
             if (!this.bwRunBigSqlScript.IsBusy)
             {
                 this.bwRunBigSqlScript.RunWorkerAsync();
