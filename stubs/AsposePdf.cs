@@ -47,11 +47,9 @@ namespace Aspose.Pdf
 
     public class Color
     {
-        public System.Drawing.Color Value { get; private set; }
-
         public static Color FromRgb(System.Drawing.Color color)
         {
-            return new Color { Value = color };
+            return new Color();
         }
     }
 }
@@ -62,10 +60,8 @@ namespace Aspose.Pdf.Text
     {
         public TextFragmentAbsorber(string phrase)
         {
-            Phrase = phrase;
         }
 
-        public string Phrase { get; }
         public TextFragmentCollection TextFragments { get; } = new TextFragmentCollection();
     }
 
