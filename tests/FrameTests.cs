@@ -10,7 +10,7 @@ namespace Security.Tests
     /// </summary>
     public class FrameTests
     {
-        private static byte[] Masked(byte[] header, string text)
+        internal static byte[] Masked(byte[] header, string text)
         {
             byte[] mask = { 0x37, 0xFA, 0x21, 0x3D };
             return header.Concat(mask).Concat(Encoding.UTF8.GetBytes(text).Select((b, i) => (byte)(b ^ mask[i % 4]))).ToArray();

@@ -171,12 +171,11 @@ namespace Security.Tests
 
         private static byte[] MaskedFrame(string text)
         {
-            byte[] payload = Encoding.UTF8.GetBytes(text);
-            byte[] mask = { 0x11, 0x22, 0x33, 0x44 };
-            byte[] header = payload.Length <= 125
-                ? new byte[] { 0x81, (byte)(0x80 | payload.Length) }
-                : new byte[] { 0x81, 0x80 | 126, (byte)(payload.Length >> 8), (byte)payload.Length };
-            return header.Concat(mask).Concat(payload.Select((b, i) => (byte)(b ^ mask[i % 4]))).ToArray();
+            int length = Encoding.UTF8.GetByteCount(text);
+            byte[] header = length <= 125
+                ? new byte[] { 0x81, (byte)(0x80 | length) }
+                : new byte[] { 0x81, 0x80 | 126, (byte)(length >> 8), (byte)length };
+            return FrameTests.Masked(header, text);
         }
 
         private string BrowserSend(string text, out string handshake)
