@@ -92,9 +92,9 @@ namespace Security.Tests
 
         /// <summary>
         /// Sends one raw request and reads the reply up to its closing "$" (or until the server
-        /// closes), then waits until the server listens again.
+        /// closes), then waits until the server listens again, unless told not to.
         /// </summary>
-        public string Send(string request)
+        public string Send(string request, bool waitForListener = true)
         {
             string reply = "";
             using (TcpClient client = Connect())
@@ -109,7 +109,10 @@ namespace Security.Tests
                     reply += Encoding.UTF8.GetString(buffer, 0, read);
                 }
             }
-            WaitFor(() => Status == Waiting);
+            if (waitForListener)
+            {
+                WaitFor(() => Status == Waiting);
+            }
             return reply;
         }
 

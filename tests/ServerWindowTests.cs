@@ -60,11 +60,31 @@ namespace Security.Tests
             PressF10();
             OnUi(() => ((Button)server.Control("btnStop")).PerformClick());
             Assert.Equal("Server is stopped", server.Status);
+            Assert.Equal("Received!$", server.Send("hello", waitForListener: false));
+            ServerFixture.WaitFor(() => PortIsFree(19283));
 
             OnUi(() => ((Button)server.Control("btnStart")).PerformClick());
             PressF10();
 
             Assert.Equal("Received!$", server.Send("hello"));
+        }
+
+        private static bool PortIsFree(int port)
+        {
+            TcpListener probe = new TcpListener(System.Net.IPAddress.Loopback, port);
+            try
+            {
+                probe.Start();
+                return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+            finally
+            {
+                probe.Stop();
+            }
         }
 
         [Fact]

@@ -2309,7 +2309,8 @@ namespace ServerAppCertificate
                     this.Invoke(DelegateTeste_ModifyText, new object[] { "Server ready!" });
                 }
             }
-
+            _server.Dispose();
+            _server = null;
         }
 
         private static string BuildPathInFolder(string dir, string fileName)
