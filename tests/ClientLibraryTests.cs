@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using System.Text;
 using ClientAppCertificate;
 using Xunit;
@@ -45,21 +46,27 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void DecryptWithAnotherSaltOrOfTextEncryptDidNotMakeIsEmpty()
+        public void DecryptWithAnotherSaltOrOfTextEncryptDidNotMakeThrows()
         {
             string encrypted = crypto.Encrypt("ký số", "salt-one");
 
-            Assert.Equal(string.Empty, crypto.Decrypt(encrypted, "salt-two"));
-            Assert.Equal(string.Empty, crypto.Decrypt("not encrypted", "salt-one"));
+            Assert.ThrowsAny<CryptographicException>(() => crypto.Decrypt(encrypted, "salt-two"));
+            Assert.ThrowsAny<CryptographicException>(() => crypto.Decrypt("not encrypted", "salt-one"));
         }
 
         [Fact]
-        public void DecodeOfEncryptedTextThatIsNotBase64IsAnError()
+        public void DecodeOfEncryptedTextThatIsNotBase64OrOfTextThatDoesNotDecryptIsAnError()
         {
             ResultFunc decoded = crypto.DecodeStringFromString(crypto.Encrypt("not base64!", "YOUR_SALT_HERE"));
 
             Assert.Equal("ERROR", decoded.Result);
             Assert.Null(decoded.DecodeByte);
+
+            string encoded = crypto.EncodeStringFromByte(new byte[] { 1, 2, 3 }).EncodeString;
+            ResultFunc tampered = crypto.DecodeStringFromString(encoded.Substring(0, encoded.Length - 4) + "AAA=");
+            Assert.Equal("ERROR", tampered.Result);
+            Assert.Null(tampered.DecodeByte);
+            Assert.Equal("ERROR", crypto.DecodeStringFromByte(Encoding.UTF8.GetBytes("not encrypted")).Result);
         }
     }
 }

@@ -72,7 +72,7 @@ namespace ClientAppCertificate
             }
             catch (Exception)
             {
-                return string.Empty;
+                throw;
             }
         }
 
