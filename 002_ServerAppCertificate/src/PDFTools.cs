@@ -561,6 +561,7 @@ namespace ServerAppCertificate
                     }
                 }
                 doc.Save(descFile);
+                result.Result = "OK";
             }
             catch (Exception ex)
             {
