@@ -224,9 +224,9 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void BrowserFrameNamingARequestFileIsAnsweredAsThatRequest()
+        public void BrowserFrameNamingARequestFileInTmpIsAnsweredAsThatRequest()
         {
-            string file = Path.GetFullPath("browser-request.txt");
+            string file = Path.Combine(Directory.CreateDirectory("TMP").FullName, "browser-request.txt");
             File.WriteAllText(file, Request(new SignObject { StatusSend = "FROMFILE", Result = "OK" }).TrimEnd('$'));
             string frame = JsonConvert.SerializeObject(new ResultFunc { Result = "OK", Description = file });
 
@@ -234,6 +234,12 @@ namespace Security.Tests
 
             Assert.Equal("FROMFILE", reply.StatusSend);
             Assert.Equal("Received!", reply.Description);
+
+            string outside = Path.GetFullPath("browser-request.txt");
+            File.Copy(file, outside, true);
+            string refused = BrowserSend(JsonConvert.SerializeObject(new ResultFunc { Result = "OK", Description = outside }), out handshake).TrimEnd('$');
+            string json = Crypto.Base64Decode(refused, out bool isBase64);
+            Assert.Contains("Invalid file name: " + outside, isBase64 ? json : refused);
         }
     }
 }

@@ -523,7 +523,7 @@ namespace ServerAppCertificate
                                 {
                                     if (File.Exists(objectResult.Description))
                                     {
-                                        dataFromClient = File.ReadAllText(objectResult.Description);
+                                        dataFromClient = File.ReadAllText(BuildPathInFolder(Directory.GetCurrentDirectory() + "\\TMP\\", objectResult.Description));
                                     }
                                 }
                             }
