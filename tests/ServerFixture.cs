@@ -91,17 +91,21 @@ namespace Security.Tests
         }
 
         /// <summary>
-        /// Sends one raw request and reads the reply up to its closing "$" (or until the server
-        /// closes), then waits until the server listens again, unless told not to.
+        /// Sends one raw request, in two halves with a pause between them when asked, and reads the reply
+        /// up to its closing "$" (or until the server closes), then waits until the server listens again,
+        /// unless told not to.
         /// </summary>
-        public string Send(string request, bool waitForListener = true)
+        public string Send(string request, bool waitForListener = true, int pauseHalfway = 0)
         {
             string reply = "";
             using (TcpClient client = Connect())
             {
                 NetworkStream stream = client.GetStream();
                 byte[] bytes = Encoding.UTF8.GetBytes(request);
-                stream.Write(bytes, 0, bytes.Length);
+                int half = pauseHalfway > 0 ? bytes.Length / 2 : bytes.Length;
+                stream.Write(bytes, 0, half);
+                Thread.Sleep(pauseHalfway);
+                stream.Write(bytes, half, bytes.Length - half);
                 byte[] buffer = new byte[65536];
                 int read;
                 while (!reply.EndsWith("$") && (read = stream.Read(buffer, 0, buffer.Length)) > 0)

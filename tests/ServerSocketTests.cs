@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using ClientAppCertificate;
 using Newtonsoft.Json;
@@ -89,6 +90,9 @@ namespace Security.Tests
 
             Assert.Equal("ERROR", reply.Result);
             Assert.Equal("Received!", reply.Description);
+
+            string large = Request(new SignObject { StatusSend = "UNKNOWN", Description = new string('x', 100000), Result = "OK" });
+            Assert.Equal("Received!", Reply(server.Send(large, pauseHalfway: 500)).Description);
         }
 
         [Fact]
@@ -178,7 +182,7 @@ namespace Security.Tests
             return FrameTests.Masked(header, text);
         }
 
-        private string BrowserSend(string text, out string handshake)
+        private string BrowserSend(string text, out string handshake, int pauseHalfway = 0)
         {
             string reply = "";
             using (TcpClient client = server.Connect())
@@ -192,7 +196,10 @@ namespace Security.Tests
                     handshake += (char)stream.ReadByte();
                 }
                 byte[] frame = MaskedFrame(text);
-                stream.Write(frame, 0, frame.Length);
+                int half = pauseHalfway > 0 ? frame.Length / 2 : frame.Length;
+                stream.Write(frame, 0, half);
+                Thread.Sleep(pauseHalfway);
+                stream.Write(frame, half, frame.Length - half);
                 while (!reply.EndsWith("$"))
                 {
                     Assert.Equal(0x81, stream.ReadByte());
@@ -221,6 +228,9 @@ namespace Security.Tests
             Assert.StartsWith("HTTP/1.1 101 Switching Protocols\r\n", handshake);
             Assert.Contains("Sec-WebSocket-Accept: s3pPLMBiTxaQ9kYGzzhZRbK+xOo=\r\n", handshake);
             Assert.Equal("Received!", Reply(reply).Description);
+
+            string large = Request(new SignObject { StatusSend = "UNKNOWN", Description = new string('x', 30000), Result = "OK" });
+            Assert.Equal("Received!", Reply(BrowserSend(large, out handshake, pauseHalfway: 500)).Description);
         }
 
         [Fact]

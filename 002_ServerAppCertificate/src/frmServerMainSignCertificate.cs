@@ -253,6 +253,48 @@ namespace ServerAppCertificate
             return incomingData = Encoding.UTF8.GetString(decoded, 0, decoded.Length);
         }
 
+        /// <summary>
+        /// Whether the bytes read so far hold a whole message: a browser's masked frame up to the length in its
+        /// header, a WebSocket handshake up to its blank line, any other request up to its "$".
+        /// </summary>
+        private bool IsWholeMessage(byte[] bytes)
+        {
+            if (isCallFromBrowser)
+            {
+                int lengthCode = bytes.Length > 1 ? bytes[1] & 127 : 0;
+                int indexFirstMask = lengthCode == 126 ? 4 : lengthCode == 127 ? 10 : 2;
+                if (bytes.Length < indexFirstMask + 4)
+                {
+                    return false;
+                }
+                long dataLength = lengthCode < 126 ? lengthCode : 0;
+                for (int i = 2; i < indexFirstMask; i++)
+                {
+                    dataLength = (dataLength << 8) | bytes[i];
+                }
+                return bytes.Length >= indexFirstMask + 4 + dataLength;
+            }
+            string end = Encoding.UTF8.GetString(bytes, Math.Max(0, bytes.Length - 4), Math.Min(bytes.Length, 4));
+            return Array.IndexOf(bytes, (byte)'$') >= 0 || end == "\r\n\r\n";
+        }
+
+        /// <summary>
+        /// Whether more of a message comes on the socket within the given time; a message that is not whole
+        /// yet is read on while it does.
+        /// </summary>
+        private static bool MoreComesWithin(Socket socket, int milliseconds)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            for (TimeSpan left = end - DateTime.Now; left > TimeSpan.Zero; left = end - DateTime.Now)
+            {
+                if (socket.Poll((int)left.TotalMilliseconds * 1000, SelectMode.SelectRead))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         private static byte[] EncodeMessageToSend(string message)
         {
             byte[] response;
@@ -480,10 +522,11 @@ namespace ServerAppCertificate
                 {
                     NetworkStream networkStream = clientSocket.GetStream();
                     byte[] bytesFrom = null;
+                    int bufferSize;
                     do
                     {
                         byte[] bytesRead = new byte[1024];
-                        int bufferSize = networkStream.Read(bytesRead, 0, bytesRead.Length);
+                        bufferSize = networkStream.Read(bytesRead, 0, bytesRead.Length);
                         if (bytesFrom == null)
                         {
                             bytesFrom = bytesRead.Take(bufferSize).ToArray();
@@ -492,7 +535,7 @@ namespace ServerAppCertificate
                         {
                             bytesFrom = bytesFrom.Concat(bytesRead.Take(bufferSize)).ToArray();
                         }
-                    } while (networkStream.DataAvailable);
+                    } while (networkStream.DataAvailable || (bufferSize > 0 && !IsWholeMessage(bytesFrom) && MoreComesWithin(clientSocket.Client, 1000)));
 
                     string dataFromClient = Encoding.UTF8.GetString(bytesFrom);
                     string encodedReturn = string.Empty;
