@@ -102,10 +102,7 @@ namespace Security.Tests
             {
                 NetworkStream stream = client.GetStream();
                 byte[] bytes = Encoding.UTF8.GetBytes(request);
-                int half = pauseHalfway > 0 ? bytes.Length / 2 : bytes.Length;
-                stream.Write(bytes, 0, half);
-                Thread.Sleep(pauseHalfway);
-                stream.Write(bytes, half, bytes.Length - half);
+                Write(stream, bytes, pauseHalfway);
                 byte[] buffer = new byte[65536];
                 int read;
                 while (!reply.EndsWith("$") && (read = stream.Read(buffer, 0, buffer.Length)) > 0)
@@ -118,6 +115,17 @@ namespace Security.Tests
                 WaitFor(() => Status == Waiting);
             }
             return reply;
+        }
+
+        /// <summary>
+        /// Writes the bytes, in two halves with a pause between them when asked.
+        /// </summary>
+        public static void Write(NetworkStream stream, byte[] bytes, int pauseHalfway)
+        {
+            int half = pauseHalfway > 0 ? bytes.Length / 2 : bytes.Length;
+            stream.Write(bytes, 0, half);
+            Thread.Sleep(pauseHalfway);
+            stream.Write(bytes, half, bytes.Length - half);
         }
 
         /// <summary>

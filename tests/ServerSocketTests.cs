@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using ClientAppCertificate;
 using Newtonsoft.Json;
@@ -195,11 +194,7 @@ namespace Security.Tests
                 {
                     handshake += (char)stream.ReadByte();
                 }
-                byte[] frame = MaskedFrame(text);
-                int half = pauseHalfway > 0 ? frame.Length / 2 : frame.Length;
-                stream.Write(frame, 0, half);
-                Thread.Sleep(pauseHalfway);
-                stream.Write(frame, half, frame.Length - half);
+                ServerFixture.Write(stream, MaskedFrame(text), pauseHalfway);
                 while (!reply.EndsWith("$"))
                 {
                     Assert.Equal(0x81, stream.ReadByte());
