@@ -24,8 +24,8 @@ namespace Security.Tests
             Assert.Equal(licence, tools.GetListPagePointFounds(source, "[sig]").Result);
             Assert.Equal(licence, tools.DeleteTextFromListPagePointFounds(source, target, points, "[sig]"));
             Assert.Null(tools.DeleteTextFromListPagePointFounds(source, points, "[sig]"));
-            Assert.Equal(licence, tools.FintAndDeleteTextFromPDF(source, target, "[sig]").Result);
-            Assert.Equal(licence, tools.FintAndInsertTextFromPDF(source, target, ConstantPDF.TextSo, "12"));
+            Assert.Equal(licence, tools.FindAndDeleteTextFromPDF(source, target, "[sig]").Result);
+            Assert.Equal(licence, tools.FindAndInsertTextFromPDF(source, target, ConstantPDF.TextSo, "12"));
             Assert.Equal(licence, tools.FindAndDeleteAllTextFromPDF(source, target, "[sig]").Result);
             Assert.Equal(licence, tools.FindAndReplaceAllTextFromPDF(source, target, "12", "AB", "14", "12", "2026", "14/12/2026", "[sig]").Result);
             Assert.Equal(licence, tools.InsertAllTextFromPDF(source, target, points, "12", "AB", "14", "12", "2026", "14/12/2026", "[sig]"));

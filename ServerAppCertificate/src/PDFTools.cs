@@ -166,7 +166,7 @@ namespace ServerAppCertificate
         /// <summary>
         /// Tìm và xóa Text trong PDF
         /// </summary>
-        public ListPagePointFounds FintAndDeleteTextFromPDF(string sourceFile, string descFile, string textToFind)
+        public ListPagePointFounds FindAndDeleteTextFromPDF(string sourceFile, string descFile, string textToFind)
         {
             ListPagePointFounds result = new ListPagePointFounds();
             result.PagePointFounds = new List<PagePointFound>();
@@ -215,7 +215,7 @@ namespace ServerAppCertificate
         /// <summary>
         /// Tìm và thế Text trong PDF
         /// </summary>
-        public string FintAndInsertTextFromPDF(string sourceFile, string descFile, string textToFind, string textToReplace)
+        public string FindAndInsertTextFromPDF(string sourceFile, string descFile, string textToFind, string textToReplace)
         {
             try
             {

@@ -2052,13 +2052,13 @@ namespace ServerAppCertificate
                                                     {
                                                         if (!string.IsNullOrEmpty(sign.No))
                                                         {
-                                                            string strInsertOut = await Task.Run(() => pDF.FintAndInsertTextFromPDF(FileSignPath, FileTMPPath, ConstantPDF.TextSo, sign.No));
+                                                            string strInsertOut = await Task.Run(() => pDF.FindAndInsertTextFromPDF(FileSignPath, FileTMPPath, ConstantPDF.TextSo, sign.No));
                                                             await Task.Run(() => File.Copy(FileTMPPath, FileSignPath, true));
                                                         }
 
                                                         if (!string.IsNullOrEmpty(sign.Symbol))
                                                         {
-                                                            string strInsertOut = await Task.Run(() => pDF.FintAndInsertTextFromPDF(FileSignPath, FileTMPPath, ConstantPDF.TextKyHieu, sign.Symbol));
+                                                            string strInsertOut = await Task.Run(() => pDF.FindAndInsertTextFromPDF(FileSignPath, FileTMPPath, ConstantPDF.TextKyHieu, sign.Symbol));
                                                             await Task.Run(() => File.Copy(FileTMPPath, FileSignPath, true));
                                                         }
 
@@ -2069,13 +2069,13 @@ namespace ServerAppCertificate
                                                                 DateTime signdate;
                                                                 if (DateTime.TryParseExact(sign.SignDate, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out signdate))
                                                                 {
-                                                                    string strInsertOut = await Task.Run(() => pDF.FintAndInsertTextFromPDF(FileSignPath, FileTMPPath, ConstantPDF.TextNgayThangNam, sign.SignDate));
+                                                                    string strInsertOut = await Task.Run(() => pDF.FindAndInsertTextFromPDF(FileSignPath, FileTMPPath, ConstantPDF.TextNgayThangNam, sign.SignDate));
                                                                     await Task.Run(() => File.Copy(FileTMPPath, FileSignPath, true));
-                                                                    strInsertOut = await Task.Run(() => pDF.FintAndInsertTextFromPDF(FileSignPath, FileTMPPath, ConstantPDF.TextNgay, signdate.Date.Day.ToString()));
+                                                                    strInsertOut = await Task.Run(() => pDF.FindAndInsertTextFromPDF(FileSignPath, FileTMPPath, ConstantPDF.TextNgay, signdate.Date.Day.ToString()));
                                                                     await Task.Run(() => File.Copy(FileTMPPath, FileSignPath, true));
-                                                                    strInsertOut = await Task.Run(() => pDF.FintAndInsertTextFromPDF(FileSignPath, FileTMPPath, ConstantPDF.TextThang, signdate.Date.Month.ToString()));
+                                                                    strInsertOut = await Task.Run(() => pDF.FindAndInsertTextFromPDF(FileSignPath, FileTMPPath, ConstantPDF.TextThang, signdate.Date.Month.ToString()));
                                                                     await Task.Run(() => File.Copy(FileTMPPath, FileSignPath, true));
-                                                                    strInsertOut = await Task.Run(() => pDF.FintAndInsertTextFromPDF(FileSignPath, FileTMPPath, ConstantPDF.TextNam, signdate.Date.Year.ToString()));
+                                                                    strInsertOut = await Task.Run(() => pDF.FindAndInsertTextFromPDF(FileSignPath, FileTMPPath, ConstantPDF.TextNam, signdate.Date.Year.ToString()));
                                                                     await Task.Run(() => File.Copy(FileTMPPath, FileSignPath, true));
                                                                 }
                                                             }
