@@ -14,7 +14,7 @@ namespace ClientAppCertificate
             {
                     using (var aesAlg = new AesManaged())
                     {
-                        var key = new Rfc2898DeriveBytes(Encoding.UTF8.GetString(IVa, 0, IVa.Length), Encoding.UTF8.GetBytes(salt));
+                        var key = new Rfc2898DeriveBytes(Encoding.UTF8.GetString(Password, 0, Password.Length), Encoding.UTF8.GetBytes(salt));
                         aesAlg.Key = key.GetBytes(16);
                         aesAlg.IV = aesAlg.Key;
                         using (var msEncrypt = new System.IO.MemoryStream())
@@ -49,7 +49,7 @@ namespace ClientAppCertificate
             {
                 using (var aesAlg = new AesManaged())
                 {
-                    var key = new Rfc2898DeriveBytes(Encoding.UTF8.GetString(IVa, 0, IVa.Length), Encoding.UTF8.GetBytes(salt));
+                    var key = new Rfc2898DeriveBytes(Encoding.UTF8.GetString(Password, 0, Password.Length), Encoding.UTF8.GetBytes(salt));
                     aesAlg.Key = key.GetBytes(16);
                     aesAlg.IV = aesAlg.Key;
                     using (var msDecrypt = new System.IO.MemoryStream())
@@ -197,7 +197,7 @@ namespace ClientAppCertificate
 
         }
 
-        private readonly byte[] IVa = Encoding.UTF8.GetBytes("YOUR_KEY_HERE");
+        private readonly byte[] Password = Encoding.UTF8.GetBytes("YOUR_KEY_HERE");
     }
 
     public class ResultFunc
