@@ -40,7 +40,7 @@ namespace ServerAppCertificate
             this.labelVersion = new System.Windows.Forms.Label();
             this.tableLayoutPanelMain = new System.Windows.Forms.TableLayoutPanel();
             this.timerCheck = new System.Windows.Forms.Timer(this.components);
-            this.bwRunBigSqlScript = new System.ComponentModel.BackgroundWorker();
+            this.bwAutoStart = new System.ComponentModel.BackgroundWorker();
             this.notifyIconServerCertificate = new System.Windows.Forms.NotifyIcon(this.components);
             this.contextMenuStripServerCertificate = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.restoreToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -182,11 +182,11 @@ namespace ServerAppCertificate
             this.timerCheck.Interval = 1000;
             this.timerCheck.Tick += new System.EventHandler(this.timerCheck_Tick);
             // 
-            // bwRunBigSqlScript
+            // bwAutoStart
             // 
-            this.bwRunBigSqlScript.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bwRunBigSqlScript_DoWork);
-            this.bwRunBigSqlScript.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(this.bwRunBigSqlScript_ProgressChanged);
-            this.bwRunBigSqlScript.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.bwRunBigSqlScript_RunWorkerCompleted);
+            this.bwAutoStart.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bwAutoStart_DoWork);
+            this.bwAutoStart.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(this.bwAutoStart_ProgressChanged);
+            this.bwAutoStart.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.bwAutoStart_RunWorkerCompleted);
             // 
             // notifyIconServerCertificate
             // 
@@ -265,7 +265,7 @@ namespace ServerAppCertificate
         private System.Windows.Forms.Label lbStatus;
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanelMain;
         private System.Windows.Forms.Timer timerCheck;
-        private System.ComponentModel.BackgroundWorker bwRunBigSqlScript;
+        private System.ComponentModel.BackgroundWorker bwAutoStart;
         private System.Windows.Forms.NotifyIcon notifyIconServerCertificate;
         private System.Windows.Forms.ContextMenuStrip contextMenuStripServerCertificate;
         private System.Windows.Forms.ToolStripMenuItem restoreToolStripMenuItem;

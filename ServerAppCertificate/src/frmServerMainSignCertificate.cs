@@ -50,7 +50,7 @@ namespace ServerAppCertificate
             Control.CheckForIllegalCrossThreadCalls = false;
             Control.CheckForIllegalCrossThreadCalls = false;
             Control.CheckForIllegalCrossThreadCalls = false;
-            this.bwRunBigSqlScript.WorkerSupportsCancellation = true;
+            this.bwAutoStart.WorkerSupportsCancellation = true;
         }
 
         private void AutoStart()
@@ -113,19 +113,19 @@ namespace ServerAppCertificate
             isStop = true;
         }
 
-        private void bwRunBigSqlScript_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
+        private void bwAutoStart_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             try
             {
-                if (bwRunBigSqlScript.CancellationPending)
+                if (bwAutoStart.CancellationPending)
                 {
                     e.Cancel = true;
                 }
                 else
                 {
-                    if (!bwRunBigSqlScript.IsBusy)
+                    if (!bwAutoStart.IsBusy)
                     {
-                        bwRunBigSqlScript.RunWorkerAsync();
+                        bwAutoStart.RunWorkerAsync();
                         AutoStart();
                     }
                     else
@@ -141,12 +141,12 @@ namespace ServerAppCertificate
 
         }
 
-        private void bwRunBigSqlScript_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
+        private void bwAutoStart_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
 
         }
 
-        private void bwRunBigSqlScript_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
+        private void bwAutoStart_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
 
         }
@@ -158,9 +158,9 @@ namespace ServerAppCertificate
             {
                 return;
             }
-            if (!this.bwRunBigSqlScript.IsBusy)
+            if (!this.bwAutoStart.IsBusy)
             {
-                this.bwRunBigSqlScript.RunWorkerAsync();
+                this.bwAutoStart.RunWorkerAsync();
             }
 
             this.timerCheck.Start();
@@ -172,23 +172,23 @@ namespace ServerAppCertificate
         private void btnStart_Click(object sender, EventArgs e)
         {
             isStop = false;
-            if (this.bwRunBigSqlScript != null)
+            if (this.bwAutoStart != null)
             {
-                if (this.bwRunBigSqlScript.WorkerSupportsCancellation)
+                if (this.bwAutoStart.WorkerSupportsCancellation)
                 {
-                    this.bwRunBigSqlScript.CancelAsync();
-                    this.bwRunBigSqlScript.Dispose();
-                    this.bwRunBigSqlScript = null;
+                    this.bwAutoStart.CancelAsync();
+                    this.bwAutoStart.Dispose();
+                    this.bwAutoStart = null;
                 }
             }
-            if (this.bwRunBigSqlScript == null)
+            if (this.bwAutoStart == null)
             {
-                this.bwRunBigSqlScript = new System.ComponentModel.BackgroundWorker();
-                this.bwRunBigSqlScript.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bwRunBigSqlScript_DoWork);
+                this.bwAutoStart = new System.ComponentModel.BackgroundWorker();
+                this.bwAutoStart.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bwAutoStart_DoWork);
                 Control.CheckForIllegalCrossThreadCalls = false;
                 Control.CheckForIllegalCrossThreadCalls = false;
                 Control.CheckForIllegalCrossThreadCalls = false;
-                this.bwRunBigSqlScript.WorkerSupportsCancellation = true;
+                this.bwAutoStart.WorkerSupportsCancellation = true;
             }
             this.AutoStart();
             this.timerCheck.Start();
@@ -200,11 +200,11 @@ namespace ServerAppCertificate
         {
             try
             {
-                if (bwRunBigSqlScript.WorkerSupportsCancellation)
+                if (bwAutoStart.WorkerSupportsCancellation)
                 {
-                    this.bwRunBigSqlScript.CancelAsync();
-                    this.bwRunBigSqlScript.Dispose();
-                    this.bwRunBigSqlScript = null;
+                    this.bwAutoStart.CancelAsync();
+                    this.bwAutoStart.Dispose();
+                    this.bwAutoStart = null;
                     this.btnStart.Enabled = true;
                     this.btnStop.Enabled = false;
                     isStop = true;
