@@ -696,10 +696,10 @@ namespace ServerAppCertificate
                                                     {
                                                         var returnDelete = pDF.DeleteTextFromListPagePointFounds(FileSignPath, listPagePointFounds, sign.TextToFind);
                                                         Image image;
-                                                        ResultFunc EncodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
-                                                        if (EncodeStringImageSign.Result.Equals("OK"))
+                                                        ResultFunc DecodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
+                                                        if (DecodeStringImageSign.Result.Equals("OK"))
                                                         {
-                                                            using (MemoryStream ms = new MemoryStream(EncodeStringImageSign.DecodeByte))
+                                                            using (MemoryStream ms = new MemoryStream(DecodeStringImageSign.DecodeByte))
                                                             {
                                                                 image = new Bitmap(ms);
                                                             }
@@ -770,7 +770,7 @@ namespace ServerAppCertificate
                                                         else
                                                         {
                                                             sign.Result = "ERROR";
-                                                            sign.Description = EncodeStringImageSign.Description;
+                                                            sign.Description = DecodeStringImageSign.Description;
                                                         }
 
                                                     }
@@ -880,10 +880,10 @@ namespace ServerAppCertificate
                                                     {
                                                         FileTMPPath = FileSignPath;
                                                         Image image;
-                                                        ResultFunc EncodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
-                                                        if (EncodeStringImageSign.Result.Equals("OK"))
+                                                        ResultFunc DecodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
+                                                        if (DecodeStringImageSign.Result.Equals("OK"))
                                                         {
-                                                            using (MemoryStream ms = new MemoryStream(EncodeStringImageSign.DecodeByte))
+                                                            using (MemoryStream ms = new MemoryStream(DecodeStringImageSign.DecodeByte))
                                                             {
                                                                 image = new Bitmap(ms);
                                                             }
@@ -953,7 +953,7 @@ namespace ServerAppCertificate
                                                         else
                                                         {
                                                             sign.Result = "ERROR";
-                                                            sign.Description = EncodeStringImageSign.Description;
+                                                            sign.Description = DecodeStringImageSign.Description;
                                                         }
 
                                                     }
@@ -964,10 +964,10 @@ namespace ServerAppCertificate
                                                         {
                                                             FileTMPPath = FileSignPath;
                                                             Image image;
-                                                            ResultFunc EncodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
-                                                            if (EncodeStringImageSign.Result.Equals("OK"))
+                                                            ResultFunc DecodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
+                                                            if (DecodeStringImageSign.Result.Equals("OK"))
                                                             {
-                                                                using (MemoryStream ms = new MemoryStream(EncodeStringImageSign.DecodeByte))
+                                                                using (MemoryStream ms = new MemoryStream(DecodeStringImageSign.DecodeByte))
                                                                 {
                                                                     image = new Bitmap(ms);
                                                                 }
@@ -1058,7 +1058,7 @@ namespace ServerAppCertificate
                                                             else
                                                             {
                                                                 sign.Result = "ERROR";
-                                                                sign.Description = EncodeStringImageSign.Description;
+                                                                sign.Description = DecodeStringImageSign.Description;
                                                             }
                                                         }
                                                         else
@@ -1167,10 +1167,10 @@ namespace ServerAppCertificate
                                                     {
                                                         FileTMPPath = FileSignPath;
                                                         Image image;
-                                                        ResultFunc EncodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
-                                                        if (EncodeStringImageSign.Result.Equals("OK"))
+                                                        ResultFunc DecodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
+                                                        if (DecodeStringImageSign.Result.Equals("OK"))
                                                         {
-                                                            using (MemoryStream ms = new MemoryStream(EncodeStringImageSign.DecodeByte))
+                                                            using (MemoryStream ms = new MemoryStream(DecodeStringImageSign.DecodeByte))
                                                             {
                                                                 image = new Bitmap(ms);
                                                             }
@@ -1244,7 +1244,7 @@ namespace ServerAppCertificate
                                                         else
                                                         {
                                                             sign.Result = "ERROR";
-                                                            sign.Description = EncodeStringImageSign.Description;
+                                                            sign.Description = DecodeStringImageSign.Description;
                                                         }
                                                     }
                                                     else
@@ -1254,10 +1254,10 @@ namespace ServerAppCertificate
                                                         {
                                                             FileTMPPath = FileSignPath;
                                                             Image image;
-                                                            ResultFunc EncodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
-                                                            if (EncodeStringImageSign.Result.Equals("OK"))
+                                                            ResultFunc DecodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
+                                                            if (DecodeStringImageSign.Result.Equals("OK"))
                                                             {
-                                                                using (MemoryStream ms = new MemoryStream(EncodeStringImageSign.DecodeByte))
+                                                                using (MemoryStream ms = new MemoryStream(DecodeStringImageSign.DecodeByte))
                                                                 {
                                                                     image = new Bitmap(ms);
                                                                 }
@@ -1357,7 +1357,7 @@ namespace ServerAppCertificate
                                                             else
                                                             {
                                                                 sign.Result = "ERROR";
-                                                                sign.Description = EncodeStringImageSign.Description;
+                                                                sign.Description = DecodeStringImageSign.Description;
                                                             }
                                                         }
                                                         else
@@ -1473,11 +1473,11 @@ namespace ServerAppCertificate
                                                         int count = 0;
                                                         if (ListPagePointFound.PagePointFounds.Count() > 0)
                                                         {
-                                                            ResultFunc EncodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
-                                                            if (EncodeStringImageSign.Result.Equals("OK"))
+                                                            ResultFunc DecodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
+                                                            if (DecodeStringImageSign.Result.Equals("OK"))
                                                             {
                                                                 Image image;
-                                                                using (MemoryStream ms = new MemoryStream(EncodeStringImageSign.DecodeByte))
+                                                                using (MemoryStream ms = new MemoryStream(DecodeStringImageSign.DecodeByte))
                                                                 {
                                                                     image = new Bitmap(ms);
                                                                 }
@@ -1548,7 +1548,7 @@ namespace ServerAppCertificate
                                                             else
                                                             {
                                                                 sign.Result = "ERROR";
-                                                                sign.Description = EncodeStringImageSign.Description;
+                                                                sign.Description = DecodeStringImageSign.Description;
                                                             }
                                                         }
                                                         else
@@ -1562,11 +1562,11 @@ namespace ServerAppCertificate
                                                         if (ListPagePointFound.PagePointFounds.Count() > 0)
                                                         {
                                                             FileTMPPath = FileSignPath;
-                                                            ResultFunc EncodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
-                                                            if (EncodeStringImageSign.Result.Equals("OK"))
+                                                            ResultFunc DecodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
+                                                            if (DecodeStringImageSign.Result.Equals("OK"))
                                                             {
                                                                 Image image;
-                                                                using (MemoryStream ms = new MemoryStream(EncodeStringImageSign.DecodeByte))
+                                                                using (MemoryStream ms = new MemoryStream(DecodeStringImageSign.DecodeByte))
                                                                 {
                                                                     image = new Bitmap(ms);
                                                                 }
@@ -1635,7 +1635,7 @@ namespace ServerAppCertificate
                                                             else
                                                             {
                                                                 sign.Result = "ERROR";
-                                                                sign.Description = EncodeStringImageSign.Description;
+                                                                sign.Description = DecodeStringImageSign.Description;
                                                             }
                                                         }
                                                         else
@@ -1751,10 +1751,10 @@ namespace ServerAppCertificate
                                                     {
                                                         var returnDelete = pDF.DeleteTextFromListPagePointFounds(FileSignPath, returnPagePointFound, sign.TextToFind);
                                                         Image image;
-                                                        ResultFunc EncodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
-                                                        if (EncodeStringImageSign.Result.Equals("OK"))
+                                                        ResultFunc DecodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
+                                                        if (DecodeStringImageSign.Result.Equals("OK"))
                                                         {
-                                                            using (MemoryStream ms = new MemoryStream(EncodeStringImageSign.DecodeByte))
+                                                            using (MemoryStream ms = new MemoryStream(DecodeStringImageSign.DecodeByte))
                                                             {
                                                                 image = new Bitmap(ms);
                                                             }
@@ -1837,7 +1837,7 @@ namespace ServerAppCertificate
                                                         else
                                                         {
                                                             sign.Result = "ERROR";
-                                                            sign.Description = EncodeStringImageSign.Description;
+                                                            sign.Description = DecodeStringImageSign.Description;
                                                         }
 
                                                     }
@@ -1957,11 +1957,11 @@ namespace ServerAppCertificate
                                                                                                                                   ConstantPDF.TextToFind));
                                                                 if (strInsertOut.Equals("OK"))
                                                                 {
-                                                                    ResultFunc EncodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
-                                                                    if (EncodeStringImageSign.Result.Equals("OK"))
+                                                                    ResultFunc DecodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
+                                                                    if (DecodeStringImageSign.Result.Equals("OK"))
                                                                     {
                                                                         Image image;
-                                                                        using (MemoryStream ms = new MemoryStream(EncodeStringImageSign.DecodeByte))
+                                                                        using (MemoryStream ms = new MemoryStream(DecodeStringImageSign.DecodeByte))
                                                                         {
                                                                             image = new Bitmap(ms);
                                                                         }
@@ -2027,7 +2027,7 @@ namespace ServerAppCertificate
                                                                     else
                                                                     {
                                                                         sign.Result = "ERROR";
-                                                                        sign.Description = EncodeStringImageSign.Description;
+                                                                        sign.Description = DecodeStringImageSign.Description;
                                                                     }
                                                                 }
                                                                 else
@@ -2092,10 +2092,10 @@ namespace ServerAppCertificate
                                                         {
                                                             var returnDelete = pDF.DeleteTextFromListPagePointFounds(FileSignPath, returnPagePointFound, sign.TextToFind);
                                                             Image image;
-                                                            ResultFunc EncodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
-                                                            if (EncodeStringImageSign.Result.Equals("OK"))
+                                                            ResultFunc DecodeStringImageSign = encryptDecrypt.DecodeStringFromString(sign.ImageSignatureEncode);
+                                                            if (DecodeStringImageSign.Result.Equals("OK"))
                                                             {
-                                                                using (MemoryStream ms = new MemoryStream(EncodeStringImageSign.DecodeByte))
+                                                                using (MemoryStream ms = new MemoryStream(DecodeStringImageSign.DecodeByte))
                                                                 {
                                                                     image = new Bitmap(ms);
                                                                 }
@@ -2178,7 +2178,7 @@ namespace ServerAppCertificate
                                                             else
                                                             {
                                                                 sign.Result = "ERROR";
-                                                                sign.Description = EncodeStringImageSign.Description;
+                                                                sign.Description = DecodeStringImageSign.Description;
                                                             }
 
                                                         }
