@@ -232,7 +232,6 @@ namespace ServerAppCertificate
 
         private string DecodeMessage(byte[] bytes)
         {
-            string incomingData = String.Empty;
             byte secondByte = bytes[1];
             int dataLength = secondByte & 127;
             int indexFirstMask = 2;
@@ -250,7 +249,7 @@ namespace ServerAppCertificate
                 decoded[j] = (byte)(bytes[i] ^ keys.ElementAt(j % 4));
             }
 
-            return incomingData = Encoding.UTF8.GetString(decoded, 0, decoded.Length);
+            return Encoding.UTF8.GetString(decoded, 0, decoded.Length);
         }
 
         /// <summary>
@@ -2479,8 +2478,7 @@ namespace ServerAppCertificate
                 BinaryFormatter bf = new BinaryFormatter();
                 ms.Write(byteArray, 0, byteArray.Length);
                 ms.Seek(0, SeekOrigin.Begin);
-                T obj = (T)bf.Deserialize(ms);
-                return obj as T;
+                return (T)bf.Deserialize(ms);
             }
         }
 
